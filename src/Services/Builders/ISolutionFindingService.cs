@@ -1,0 +1,7 @@
+namespace VellaTia.Builders
+{
+    public interface ISolutionFindingService
+    {
+        SolutionDocument[] GetDocuments(string issueSignature);
+    }
+}
