@@ -38,7 +38,7 @@ namespace VellaTia.Builders
 		private void BuildWork()
 		{
 			ParseData<string> parseData = _parseData;
-			string DirPath = Path.Combine(Path.GetTempPath(), string.Format("{0}\\{1}", Guid.NewGuid(), "ledmfiles"));
+			string DirPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "ledmfiles");
 			DirectoryInfo dirInfo = null;
 			if (!Directory.Exists(DirPath))
 				dirInfo = Directory.CreateDirectory(DirPath);
