@@ -173,8 +173,8 @@ namespace VellaTia.Builders.Tests
                 Console.SetError(error);
             }
 
-            Assert.Contains("quesyString=errorCode=50.2" + Environment.NewLine, log.ToString());
-            Assert.DoesNotContain("quesyString=errorCode=10.0004", log.ToString());
+            Assert.Contains("queryString=errorCode=50.2" + Environment.NewLine, log.ToString());
+            Assert.DoesNotContain("queryString=errorCode=10.0004", log.ToString());
             Assert.Contains("Doesn't exist, add it", log.ToString());
         }
     }

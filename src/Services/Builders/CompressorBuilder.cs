@@ -97,7 +97,7 @@ namespace VellaTia.Builders
 			string productNumber = null;
 			string serialNumber = null;
 
-			foreach (var item in parseData.Values.SelectMany(dateItem => dateItem))
+			foreach (var item in parseData.Values.SelectMany(blocks => blocks))
 			{
 				switch (item.Key.ToLowerInvariant())
 				{

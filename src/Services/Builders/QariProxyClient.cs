@@ -5,11 +5,11 @@ namespace VellaTia.Builders
 {
 	class QariProxyClient
 	{
-		private readonly Uri _quariServicePath;
+		private readonly Uri _qariServicePath;
 
 		public QariProxyClient(Uri baseUri)
 		{
-			_quariServicePath = BuildQariProxyServicePath(baseUri);
+			_qariServicePath = BuildQariProxyServicePath(baseUri);
 		}
 
 		private Uri BuildQariProxyServicePath(Uri baseUri)
@@ -22,7 +22,7 @@ namespace VellaTia.Builders
 		{
 			using (var client = new WebClient())
 			{
-				client.UploadFile(_quariServicePath, file);
+				client.UploadFile(_qariServicePath, file);
 			}
 		}
 	}

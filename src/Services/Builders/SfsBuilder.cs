@@ -54,19 +54,19 @@ namespace VellaTia.Builders
 
             foreach (var blocks in data.Values)
             {
-                // The first time this little store neighbor
+                // The first time this builder
                 // is ran, these queries won't exist yet
 
-                var quesyString = BuildQueryString(blocks);
+                var queryString = BuildQueryString(blocks);
 
-                if (DebugLog.IsDebug) DebugLog.LogDebugMessage("Start filter quesyString", DebugLog.IndentType.None);
-                if (DebugLog.IsDebug) DebugLog.LogDebugMessage("quesyString=" + quesyString, DebugLog.IndentType.None);
+                if (DebugLog.IsDebug) DebugLog.LogDebugMessage("Start filter queryString", DebugLog.IndentType.None);
+                if (DebugLog.IsDebug) DebugLog.LogDebugMessage("queryString=" + queryString, DebugLog.IndentType.None);
 
-                if (!_signatures.Exists(o => string.Compare(o, quesyString) == 0))
+                if (!_signatures.Exists(o => string.Compare(o, queryString) == 0))
                 {
                     DebugLog.LogDebugMessage("Doesn't exist, add it", DebugLog.IndentType.None);
 
-                    _signatures.Add(quesyString);
+                    _signatures.Add(queryString);
                     filteredData.Values.Add(blocks);
                 }
                 else
