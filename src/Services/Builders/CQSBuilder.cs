@@ -16,7 +16,7 @@ namespace VellaTia.Builders
         #endregion implement
 
         #region private members
-        readonly List<string> kvPairs = new List<string>();
+        readonly List<string> queryStrings = new List<string>();
         #endregion private members
 
         public string Name
@@ -33,13 +33,13 @@ namespace VellaTia.Builders
 			CQSClient cqsService = new CQSClient(EnvironmentUri);
             
             // Build all the query strings
-            foreach (List<KeyValuePair<string, string>> kvPair in parseData.Values)
+            foreach (List<KeyValuePair<string, string>> pairs in parseData.Values)
             {
-                kvPairs.Add(BuildQueryString(kvPair));
+                queryStrings.Add(BuildQueryString(pairs));
             }
 
             // Query all the query strings
-            foreach (string cqsQuery in kvPairs)
+            foreach (string cqsQuery in queryStrings)
             {
                 IEnumerable<CQSResult> cqsResults = cqsService.GetCQSValue(cqsQuery + "&" + this.ProductInformationForQueryString());
                 yield return cqsResults;
@@ -101,7 +101,7 @@ namespace VellaTia.Builders
         }
     }
 
-    static class ListExtension
+    static class StringBuilderExtension
     {
         public static void AppendQueryKeyValue(this StringBuilder builder, string key, string value, bool appendTrailingAmpersand = true)
         {

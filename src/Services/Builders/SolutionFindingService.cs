@@ -15,10 +15,10 @@ namespace VellaTia.Builders
         {
             try
             {
-                var request = GetReponse(issueSignature);
+                var response = GetReponse(issueSignature);
 
                 var jserializer = new JavaScriptSerializer();
-                return jserializer.Deserialize<SolutionDocument[]>(request);
+                return jserializer.Deserialize<SolutionDocument[]>(response);
             }
             catch (Exception)
             {

@@ -16,10 +16,10 @@ namespace VellaTia.Builders.ServiceClient
         {
             try
             {
-                var request = GetReponse(cqsQuery);
+                var response = GetReponse(cqsQuery);
 
                 var jserializer = new JavaScriptSerializer();
-                return jserializer.Deserialize<IEnumerable<CQSResult>>(request);
+                return jserializer.Deserialize<IEnumerable<CQSResult>>(response);
             }
             catch (Exception)
             {
